@@ -22,9 +22,10 @@ namespace Tests
             Folder = Directory.CreateTempSubdirectory().FullName;
             var portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
-            Server = $"http://localhost:{((IPEndPoint)portFinder.LocalEndpoint).Port}";
+            int port = ((IPEndPoint)portFinder.LocalEndpoint).Port;
             portFinder.Stop();
-            StandInServer = new StandInServer(new Uri(Server).Port, Path.Combine(Folder, "server"));
+            StandInServer = new StandInServer(port, Path.Combine(Folder, "server"));
+            Server = $"http://localhost:{port}";
 
             SettingsFile = Path.Combine(Folder, "settings.json");
             File.WriteAllText(SettingsFile, $"{{\"LoggingDirectory\": \"{Folder}\", \"UploadServer\": \"{Server}/upload\", \"SfServer\": \"{Server}/sf\", " +
