@@ -32,6 +32,11 @@ namespace Tests
                 Assert.Equal("alice", Assert.Single(clientA.LicenseData).Data["up"]);
                 Assert.Contains(new OtherData { Key = "CUSTOM", Value = "kept" }, clientA.OtherData);
                 Assert.Equal(new[] { "bob", "carol" }, sessions["ClientB"].LicenseData.Select(license => license.Data["up"]));
+
+                // A second read gives equal sessions in new lists: they hash alike and compare with null.
+                var again = new LogReader().ReadSessions(sandbox.Logs, new NativeLogger(sandbox.Logs));
+                Assert.Equal(2, sessions.Values.Concat(again).ToHashSet().Count);
+                Assert.True(clientA != null && !(null == clientA));
             }
         }
     }

@@ -41,15 +41,15 @@ namespace NationalInstruments.UDC.Slcp.LogReader
 
         public override int GetHashCode()
         {
-            // Throws when Component, RawData, SessionData or any Data value is null. Data is
-            // sorted first so that equal dictionaries hash the same regardless of order.
+            // Throws when Component, RawData or SessionData is null; a null Data value hashes as 0.
+            // Data is sorted first so that equal dictionaries hash the same regardless of order.
             int hashCode = HashCodeHelper.CombineHashCodes(Component.GetHashCode(), Component.GetHashCode());
             hashCode = HashCodeHelper.CombineHashCodes(hashCode, RawData.GetHashCode());
             hashCode = HashCodeHelper.CombineHashCodes(hashCode, SessionData.GetHashCode());
             foreach (var kvp in new SortedDictionary<string, string>(Data, StringComparer.InvariantCulture))
             {
                 hashCode = HashCodeHelper.CombineHashCodes(hashCode, kvp.Key.GetHashCode());
-                hashCode = HashCodeHelper.CombineHashCodes(hashCode, kvp.Value.GetHashCode());
+                hashCode = HashCodeHelper.CombineHashCodes(hashCode, kvp.Value?.GetHashCode() ?? 0);
             }
             return hashCode;
         }

@@ -25,8 +25,7 @@ namespace NationalInstruments.UDC.Slcp.LogReader
 
         public static bool operator ==(SlcpData data1, SlcpData data2)
         {
-            // Calls Equals on the left operand, so a null left side throws instead of comparing.
-            return data1.Equals(data2);
+            return data1 is null ? data2 is null : data1.Equals(data2);
         }
 
         public static bool operator !=(SlcpData data1, SlcpData data2)
@@ -44,7 +43,8 @@ namespace NationalInstruments.UDC.Slcp.LogReader
             // List contents are compared as sets in both directions, so order and duplicates are
             // ignored: [a, a, b] equals [b, a]. ClientPath takes part but SessionDuration does
             // not.
-            return SessionId == other.SessionId &&
+            return !(other is null) &&
+                   SessionId == other.SessionId &&
                    MachineId == other.MachineId &&
                    ClientId == other.ClientId &&
                    ClientPath == other.ClientPath &&
@@ -59,9 +59,8 @@ namespace NationalInstruments.UDC.Slcp.LogReader
 
         public override int GetHashCode()
         {
-            // SessionId is combined with itself first. The lists contribute reference hashes, so
-            // two equal instances with different list objects will usually hash differently; a
-            // null id throws here.
+            // SessionId is combined with itself first. The lists contribute the hashes of their
+            // distinct items in any order, as Equals compares them as sets; a null id throws here.
             return HashCodeHelper.CombineHashCodes(
                 HashCodeHelper.CombineHashCodes(
                     HashCodeHelper.CombineHashCodes(
@@ -70,7 +69,12 @@ namespace NationalInstruments.UDC.Slcp.LogReader
                                 HashCodeHelper.CombineHashCodes(
                                     HashCodeHelper.CombineHashCodes(SessionId.GetHashCode(), SessionId.GetHashCode()),
                                     MachineId.GetHashCode()), ClientId.GetHashCode()), ClientVersion.GetHashCode()),
-                        ClientData.GetHashCode()), LicenseData.GetHashCode()), OtherData.GetHashCode());
+                        SetHashCode(ClientData)), SetHashCode(LicenseData)), SetHashCode(OtherData));
+        }
+
+        private static int SetHashCode<T>(IEnumerable<T> items)
+        {
+            return items.Distinct().Aggregate(0, (hashCode, item) => hashCode ^ item.GetHashCode());
         }
     }
 }

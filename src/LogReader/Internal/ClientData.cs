@@ -37,11 +37,12 @@ namespace NationalInstruments.UDC.Slcp.LogReader.Internal
 
         public override int GetHashCode()
         {
-            // Combines ClientId with itself first; any null field throws NullReferenceException.
+            // Combines ClientId with itself first; a null field hashes as 0.
             return HashCodeHelper.CombineHashCodes(
                 HashCodeHelper.CombineHashCodes(
-                    HashCodeHelper.CombineHashCodes(HashCodeHelper.CombineHashCodes(ClientId.GetHashCode(),
-                        ClientId.GetHashCode()), Version.GetHashCode()), Serial.GetHashCode()), Reserved.GetHashCode());
+                    HashCodeHelper.CombineHashCodes(HashCodeHelper.CombineHashCodes(ClientId?.GetHashCode() ?? 0,
+                        ClientId?.GetHashCode() ?? 0), Version?.GetHashCode() ?? 0), Serial?.GetHashCode() ?? 0),
+                Reserved?.GetHashCode() ?? 0);
         }
     }
 }
