@@ -175,8 +175,8 @@ namespace NationalInstruments.UDC.Slcp.Internal
 
         private ExitCode TrySendSmartFlow(ILogger udcLogger)
         {
-            // 0 means success; -2 marks a failure while sending telemetry.
-            ExitCode exitCode = (ExitCode)0;
+            // -2 marks a failure while sending telemetry.
+            ExitCode exitCode = ExitCode.Success;
             try
             {
                 if (!Config.SFKillSwitch)

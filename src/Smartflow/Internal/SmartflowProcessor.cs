@@ -18,10 +18,7 @@ namespace NationalInstruments.UDC.Slcp.Smartflow.Internal
         internal const string SmartflowUrl = "data.phd";
         internal const string SmartflowDirectory = "sf";
         internal const string SmartflowFile = "data.phd";
-        /// <summary>
-        /// 864000000000 = 24 h * 3600 s * 10,000,000 ticks per second.
-        /// </summary>
-        internal const long DefaultUploadTimeIncrement = 864000000000L;   // 1 day in 100 nanosecond intervals
+        internal const long DefaultUploadTimeIncrement = TimeSpan.TicksPerDay;   // 1 day in 100 nanosecond intervals
 
         /// <summary>
         /// Matched as lower-cased substrings of the client id, so "my_ni_max_tool" is also
