@@ -54,16 +54,7 @@ namespace NationalInstruments.UDC.Slcp.Internal
         public SlcpCoordinatorStrategy()
             : this(
                 new NativeLogger(ApplicationType),
-                new Config(ApplicationType),
-                null,
-                null,
-                null,
-                null,
-                null,
-                null,
-                null,
-                null,
-                null)
+                new Config(ApplicationType))
         {
         }
 

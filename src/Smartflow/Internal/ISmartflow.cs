@@ -1,5 +1,3 @@
-using NationalInstruments.UDC.Slcp.Smartflow.Internal;
-
 namespace NationalInstruments.UDC.Slcp.Smartflow.Internal
 {
     /// <summary>

@@ -101,8 +101,7 @@ namespace NationalInstruments.UDC.Slcp.Smartflow.Internal
             try
             {
                 LicenseData licenseData = slcpData.LicenseData.FirstOrDefault(ld => ld.Data.ContainsKey("up") && !string.IsNullOrEmpty(ld.Data["up"]));
-                string value = string.Empty;
-                licenseData.Data.TryGetValue("ue", out value);
+                licenseData.Data.TryGetValue("ue", out string value);
 
                 return licenseData.Data["up"] + "," + value;
             }
